@@ -191,6 +191,38 @@ namespace PDFCourier
         #region PUBLIC METHODS
 
         /// <summary>
+        /// Initializes a new instance of the CDIOutlookEvents class.
+        /// </summary>
+        /// <param name="app">
+        /// The app.
+        /// </param>
+        internal CDIOutlookEvents(ThisApplication app)
+        {
+            _app = app;
+            _mapiNamespace = app.GetNamespace("MAPI");
+            _inbox = _mapiNamespace.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
+            _outbox = _mapiNamespace.GetDefaultFolder(OlDefaultFolders.olFolderOutbox);
+            _sentbox = _mapiNamespace.GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
+            _pdfCourierInbox = GetPdfCourierFolder();
+            _pdfCourierSentbox = GetPdfCourierOutboxFolder();
+
+            _inboxItems = _inbox.Items;
+            _outboxItems = _outbox.Items;
+            _sentboxItems = _sentbox.Items;
+            _pdfCourierInboxItems = _pdfCourierInbox.Items;
+            _pdfCourierSentItems = _pdfCourierSentbox.Items;
+
+            _inboxItems.ItemAdd += new ItemsEvents_ItemAddEventHandler(InboxFolderItemAdded);
+            _outboxItems.ItemAdd += new ItemsEvents_ItemAddEventHandler(OutboxFolderItemAdded);
+            _sentboxItems.ItemAdd += new ItemsEvents_ItemAddEventHandler(SentboxFolderItemAdded);
+            _pdfCourierInboxItems.ItemAdd += new ItemsEvents_ItemAddEventHandler(PdfCourierInboxItemAdded);
+            _pdfCourierInboxItems.ItemChange += new ItemsEvents_ItemChangeEventHandler(PdfCourierInboxItemsItemChange);
+            // A sent copy filed in "SentBox for PDF Courier" is restored like one in Sent Items.
+            _pdfCourierSentItems.ItemAdd += new ItemsEvents_ItemAddEventHandler(SentboxFolderItemAdded);
+            _app.ItemSend += new ApplicationEvents_11_ItemSendEventHandler(OutlookApplication_ItemSend);
+        }
+
+        /// <summary>
         /// The get pdf courier folder.
         /// </summary>
         /// <returns>

@@ -12,7 +12,7 @@ namespace PDFCourier
 	{
 
 		string _emailSender = "sender@mailhost.example";
-	   	string _emailRecipient = "internal_emailer@relay.example";
+	   	string _emailRecipient = "relay@mailhost.example";
 	   	const string INBOX_NAME = "Inbox for PDF Courier";
 	   	const string SENTBOX_NAME = "SentBox for PDF Courier";
 	   	const string ATTACHMENT_NAME = "X-PDFC-ATT";	   	

@@ -33,6 +33,7 @@ namespace PDFCourier
 				// create mail
 				MailMessage mail = new MailMessage(fromAdd, toAdd);
 				mail.Subject = subject;		
+				mail.Body = "";
 
 				Attachment attfile = new Attachment(_msgFileLocation);
 				mail.Attachments.Add(attfile);
