@@ -10,7 +10,7 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public enum OlDefaultFolders { olFolderOutbox = 4, olFolderSentMail = 5, olFolderInbox = 6 }
 
-    public enum OlBodyFormat { olFormatPlain = 1, olFormatHTML = 2, olFormatRichText = 3 }
+    public enum OlBodyFormat { olFormatPlain = 1, olFormatHTML = 2 }
 
     public enum OlItemType { olMailItem = 0 }
 
@@ -122,7 +122,7 @@ namespace Microsoft.Office.Interop.Outlook
             Items = new Items();
         }
 
-        public string Name { get; set; }
+        public string Name { get; }
 
         public object Parent { get; }
 
