@@ -62,7 +62,7 @@ namespace PDFCourier
         /// <summary>
         /// Maps each original address to its recipient Type. It is null until the first send passes
         /// through sendCurrentEmails, and each send replaces it. The restore handlers therefore use
-        /// the most recent send's recipients.
+        /// the most recent send's recipients, and leave items as they are while it is null.
         /// </summary>
         private System.Collections.Hashtable _emailTableSettings;
         #endregion
@@ -100,8 +100,8 @@ namespace PDFCourier
                 Microsoft.Office.Interop.Outlook.Recipients Recip = item.Recipients;
                 CDIParseText parse = new CDIParseText();
                 bool check = false;
-                // Only a sent copy addressed to the service is rewritten. Other sent mail is left
-                // as is.
+                // Only a sent copy addressed to the service is rewritten, and only while this session
+                // holds the recipients of a send. Other sent mail is left as is.
                 foreach (Microsoft.Office.Interop.Outlook.Recipient oRecip in Recip)
                 {
                     string address=oRecip.Address.ToString();
@@ -112,7 +112,7 @@ namespace PDFCourier
                     }
                 }
 
-                if (check)
+                if (check && _emailTableSettings != null)
                 {
                     Microsoft.Office.Interop.Outlook.Recipients Recipt = item.Recipients;
 
@@ -150,7 +150,7 @@ namespace PDFCourier
         private void PdfCourierInboxItemAdded(object addedItem)
         {
            
-            if (addedItem is MailItem)
+            if (addedItem is MailItem && _emailTableSettings != null)
             {
                 MailItem item = (MailItem)addedItem;
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 
 namespace PDFCourier
@@ -43,14 +45,15 @@ namespace PDFCourier
             {
                 temp.Add("");
             }
-            if (testAppKey.GetValue("Password") != null)
+            if (testAppKey.GetValue("Password") is byte[])
             {
-                temp.Add((String)testAppKey.GetValue("Password"));
+                temp.Add(Encoding.UTF8.GetString(ProtectedData.Unprotect((byte[])testAppKey.GetValue("Password"), null, DataProtectionScope.CurrentUser)));
             }
              else
              {
                  temp.Add("");
              }
+            testAppKey.Close();
 
             return temp;
         }
@@ -59,14 +62,16 @@ namespace PDFCourier
         public List<String> readAttachmentsInfo()
         {
             List<String> temp = new List<string>();
-            RegistryKey testAppKey = Registry.CurrentUser.CreateSubKey(REG_ATTACH);
-            // All four values must already exist under the key. A missing one makes GetValue
-            // return null and ToString throw. The order is Tracking, Format, EmbedOriginals,
-            // SentBoxforPDFCourier.
-            temp.Add((testAppKey.GetValue("Tracking").ToString()));
-            temp.Add((testAppKey.GetValue("Format").ToString()));
-            temp.Add((testAppKey.GetValue("EmbedOriginals").ToString()));
-            temp.Add((testAppKey.GetValue("SentBoxforPDFCourier").ToString()));
+            using (RegistryKey testAppKey = Registry.CurrentUser.CreateSubKey(REG_ATTACH))
+            {
+                // All four values must already exist under the key. A missing one makes GetValue
+                // return null and ToString throw. The order is Tracking, Format, EmbedOriginals,
+                // SentBoxforPDFCourier.
+                temp.Add((testAppKey.GetValue("Tracking").ToString()));
+                temp.Add((testAppKey.GetValue("Format").ToString()));
+                temp.Add((testAppKey.GetValue("EmbedOriginals").ToString()));
+                temp.Add((testAppKey.GetValue("SentBoxforPDFCourier").ToString()));
+            }
 
             return temp;
         }
@@ -86,7 +91,8 @@ namespace PDFCourier
                 {
                     regKey.SetValue("Email",info[0]);
                     regKey.SetValue("AccountNumber", info[1]);
-                    regKey.SetValue("Password", info[2]);
+                    // The password is kept encrypted for this Windows user (DPAPI), not as plain text.
+                    regKey.SetValue("Password", ProtectedData.Protect(Encoding.UTF8.GetBytes(info[2]), null, DataProtectionScope.CurrentUser));
                 }
         }
 

@@ -23,7 +23,7 @@ namespace PDFCourier
 			if(_mail.BodyFormat == OlBodyFormat.olFormatHTML)
 			{
 				sb = new StringBuilder();
-				sb.Append("<font size='2' color='blue'><b>This email was sent by Cyritra PDFCourier</font><br>");
+				sb.Append("<font size='2' color='blue'><b>This email was sent by Cyritra PDFCourier</b></font><br>");
 				sb.Append("<hr width='75%'><br>");
 				sb.Append(_mail.HTMLBody.ToString());
 				_mail.HTMLBody = sb.ToString();
@@ -31,7 +31,7 @@ namespace PDFCourier
 			else
 			{		
 				sb = new StringBuilder();
-				sb.Append("THIS IS TXT");
+				sb.Append("This email was sent by Cyritra PDFCourier");
 				sb.Append("\n\n");
 				sb.Append(_mail.Body.ToString());			
 				_mail.Body = sb.ToString();

@@ -120,6 +120,7 @@ namespace PDFCourier.Tests
             Send(mail, "btnOK", "btnOK", "chkSentBox", "txtEmail=me@x.example", "txtAccountNumber=A-1001", "txtPassword=pw");
 
             Assert.Equal(new[] { "me@x.example", "A-1001", "pw" }, new CDIRegistry().readAccountInfo());
+            Assert.NotEqual("pw", Registry.CurrentUser.OpenSubKey(@"Software\Cyritra Technologies\Cyritra PDFCourier\Account").GetValue("Password"));
             Transmission sent = Assert.Single(app.Transmitted);
             Assert.Equal(new[] { "relay@mailhost.example" }, sent.Recipients);
             Assert.Equal(new Dictionary<string, string>
@@ -171,6 +172,17 @@ namespace PDFCourier.Tests
         public void ReplyWithIdGetsTheLastSendsRecipientsBackAndOtherMailStays()
         {
             StoreAccount();
+            // Before any send of this session, as after a restart, service mail is left as it came.
+            MailItem queued = (MailItem)app.CreateItem(OlItemType.olMailItem);
+            queued.Recipients.Add("relay@mailhost.example");
+            queued.Send();
+            Assert.Equal(new[] { "1 relay@mailhost.example" }, Recipients(queued));
+            MailItem early = (MailItem)app.CreateItem(OlItemType.olMailItem);
+            early.Recipients.Add("me@x.example");
+            app.Deliver(early, "x-pdfc-id: 6\r\n");
+            Assert.Same(Folders("Inbox for PDF Courier")[0], early.Parent);
+            Assert.Equal(new[] { "1 me@x.example" }, Recipients(early));
+
             Send(Mail(), "btnOK", null);
 
             MailItem reply = (MailItem)app.CreateItem(OlItemType.olMailItem);

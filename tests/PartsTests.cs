@@ -38,7 +38,7 @@ namespace PDFCourier.Tests
             }
             Assert.StartsWith("<font size='2' color='blue'><b>This email was sent by Cyritra PDFCourier", html.HTMLBody);
             Assert.EndsWith("<hr width='75%'><br><p>hi</p>", html.HTMLBody);
-            Assert.Equal("THIS IS TXT\n\nhi", plain.Body);
+            Assert.Equal("This email was sent by Cyritra PDFCourier\n\nhi", plain.Body);
         }
 
         /// <summary>The README's test command serves smtp.mailhost.example into this maildir.</summary>
