@@ -28,32 +28,33 @@ namespace PDFCourier
             List<String> temp = new List<string>();
             // CreateSubKey opens the key and creates it if absent. On a first run this yields
             // three empty strings instead of failing.
-            RegistryKey testAppKey = Registry.CurrentUser.CreateSubKey(REG_ACCOUNT);
-            if (testAppKey.GetValue("Email") != null)
+            using (RegistryKey testAppKey = Registry.CurrentUser.CreateSubKey(REG_ACCOUNT))
             {
-                temp.Add((String)testAppKey.GetValue("Email"));
+                if (testAppKey.GetValue("Email") != null)
+                {
+                    temp.Add((String)testAppKey.GetValue("Email"));
+                }
+                 else
+                 {
+                     temp.Add("");
+                 }
+                if (testAppKey.GetValue("AccountNumber") != null)
+                {
+                    temp.Add((String)testAppKey.GetValue("AccountNumber"));
+                }
+                else
+                {
+                    temp.Add("");
+                }
+                if (testAppKey.GetValue("Password") is byte[])
+                {
+                    temp.Add(Encoding.UTF8.GetString(ProtectedData.Unprotect((byte[])testAppKey.GetValue("Password"), null, DataProtectionScope.CurrentUser)));
+                }
+                 else
+                 {
+                     temp.Add("");
+                 }
             }
-             else
-             {
-                 temp.Add("");
-             }
-            if (testAppKey.GetValue("AccountNumber") != null)
-            {
-                temp.Add((String)testAppKey.GetValue("AccountNumber"));
-            }
-            else
-            {
-                temp.Add("");
-            }
-            if (testAppKey.GetValue("Password") is byte[])
-            {
-                temp.Add(Encoding.UTF8.GetString(ProtectedData.Unprotect((byte[])testAppKey.GetValue("Password"), null, DataProtectionScope.CurrentUser)));
-            }
-             else
-             {
-                 temp.Add("");
-             }
-            testAppKey.Close();
 
             return temp;
         }
