@@ -34,7 +34,7 @@ namespace PDFCourier
 			return false;
 		}
 
-		public bool CheckSubject(string emailSender)
+		public bool CheckSender(string emailSender)
 		{
 			if (emailSender.StartsWith(_emailSender))
 			{
@@ -50,28 +50,28 @@ namespace PDFCourier
 		public void moveEmail(MailItem oItem, NameSpace mapiNamespace, int box)
 		{
 			
-			MAPIFolder default_folder = mapiNamespace.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
-			MAPIFolder folder = (MAPIFolder) default_folder.Parent;
+			MAPIFolder inbox = mapiNamespace.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
+			MAPIFolder mailbox = (MAPIFolder) inbox.Parent;
 
-			for (int i = 1; i < folder.Folders.Count+1; i++)
+			for (int i = 1; i < mailbox.Folders.Count+1; i++)
 			{
-				MAPIFolder folderV = folder.Folders[i] as MAPIFolder;
+				MAPIFolder folder = mailbox.Folders[i];
 				
 				if (box ==1)
 				{
 					// moving received emails to "Inbox for PDF Courier" box
-					if ((folderV.Name.Equals(((object)("Inbox for PDF Courier")))))
+					if (folder.Name.Equals(INBOX_NAME))
 					{
-						oItem.Move(folder.Folders[i]);
+						oItem.Move(mailbox.Folders[i]);
 						break;
 					}
 				}	
 				else 
 				{
 					// moving sent emails to "SentBox for PDF Courier" box
-					if ((folderV.Name.Equals(((object)("SentBox for PDF Courier")))))
+					if (folder.Name.Equals(SENTBOX_NAME))
 					{
-						oItem.SaveSentMessageFolder = folder.Folders[i];
+						oItem.SaveSentMessageFolder = mailbox.Folders[i];
 						break;
 					}
 				}
@@ -112,7 +112,7 @@ namespace PDFCourier
 			}		
 		} 
 
-		public void setHeaderPFCourierEmail(ref SafeMailItem sMail, string headerName, string _value)
+		public void setHeaderPDFCourierEmail(ref SafeMailItem sMail, string headerName, string _value)
 		{
 			int id = sMail.GetIDsFromNames(
 			"{00020386-0000-0000-C000-000000000046}", // Internet Headers
@@ -136,23 +136,23 @@ namespace PDFCourier
 			string[] lines = oString.Split(Environment.NewLine.ToCharArray());	
 			char[] Colsep = { ':' };
 			int count = 0;
-			int count_ = 0;
+			int lineNumber = 0;
 			int newLine = 0;
 		
 			foreach (string s in lines)
 			{
-				count_++;
+				lineNumber++;
 				newLine = 0;			
 				if (s.Trim() != "")
 				{					
 					if (s.StartsWith(ATTACHMENT_NAME))
 					{
-						string _s = "";
+						string joined = "";
 						// An empty value after the colon means it sits on the next line, which is
 						// joined on; every such header line needs a colon or indexing [1] throws.
 						if(s.Split(Colsep)[1].Length ==0)
 						{
-							_s = s + " " + lines[count_];
+							joined = s + " " + lines[lineNumber];
 							newLine = 1;							
 						}							
 						if (count == 0)
@@ -163,7 +163,7 @@ namespace PDFCourier
 							}
 							else
 							{
-								header = ParseHeader(_s);
+								header = ParseHeader(joined);
 								newLine = 0;
 							}														
 							count = 1;
@@ -176,15 +176,15 @@ namespace PDFCourier
 							}
 							else
 							{
-								header2 = ParseHeader(_s);
+								header2 = ParseHeader(joined);
 								newLine = 0;
 							}
 							
 							count = 0;
 							// Numbers must be plain digits, or Convert.ToInt32 throws.
-							if(Convert.ToInt32(header2[0].ToString()) == Convert.ToInt32(header[0].ToString()))
+							if(Convert.ToInt32(header2[0]) == Convert.ToInt32(header[0]))
 							{
-								if (Convert.ToInt32(header2[1].ToString()) == 1)
+								if (Convert.ToInt32(header2[1]) == 1)
 								{
 									fileLocationList.Add(header2[2] + "#" + header[2]);  
 								}
@@ -223,11 +223,11 @@ namespace PDFCourier
 					sb.Append(tmpHdr[j]);
 					sb.Append(" ");
 				}										
-				string tt = tmpHdr[0];
-				string tt1 = sb.ToString().Trim();
+				string name = tmpHdr[0];
+				string value = sb.ToString().Trim();
 				tmpHdr.Clear();
-				tmpHdr.Add(tt);
-				tmpHdr.Add(tt1);
+				tmpHdr.Add(name);
+				tmpHdr.Add(value);
 			}
 			
 			// For X-PDFC-ATT1_NAME:, splitting on the characters A and T gives "X-PDFC-", "", "",
