@@ -14,7 +14,7 @@ namespace PDFCourier
     /// </summary>
     sealed class CDIOutlookEvents
     {
-        #region private int HELPER VARIABLES
+        #region CONSTANTS
 
 
         private const string INBOX_NAME = "Inbox for PDF Courier";
@@ -28,7 +28,7 @@ namespace PDFCourier
         #endregion
 
         # region Variables
-        #region private PRIVATE HELPER VARIABLES
+        #region PRIVATE HELPER VARIABLES
 
 
         private Microsoft.Office.Interop.Outlook.Items _inboxItems;
@@ -114,11 +114,9 @@ namespace PDFCourier
 
                 if (check && _emailTableSettings != null)
                 {
-                    Microsoft.Office.Interop.Outlook.Recipients Recipt = item.Recipients;
-
                     // Removing from the last index down keeps the indexes still to visit from
                     // shifting.
-                    for (int i = Recipt.Count; i >= 1; i--)
+                    for (int i = Recip.Count; i >= 1; i--)
                     {
                         item.Recipients.Remove(i);
                     }
@@ -130,8 +128,8 @@ namespace PDFCourier
                     while (valEnum.MoveNext())
                    {
                        // Each original address is restored with its original To, CC or BCC type.
-                       Recipient Add=item.Recipients.Add(valEnum.Key.ToString());
-                       Add.Type = (int)valEnum.Value;
+                       Recipient recip=item.Recipients.Add(valEnum.Key.ToString());
+                       recip.Type = (int)valEnum.Value;
                    }
                     item.Recipients.ResolveAll();
                     // Subject must be non-null here, since ToString is called on it.
@@ -154,9 +152,9 @@ namespace PDFCourier
             {
                 MailItem item = (MailItem)addedItem;
 
-                Microsoft.Office.Interop.Outlook.Recipients Recipt = item.Recipients;
+                Microsoft.Office.Interop.Outlook.Recipients Recip = item.Recipients;
 
-                for (int i = Recipt.Count; i >= 1; i--)
+                for (int i = Recip.Count; i >= 1; i--)
                 {
                     item.Recipients.Remove(i);
                 }
@@ -234,24 +232,24 @@ namespace PDFCourier
             Microsoft.Office.Interop.Outlook.MAPIFolder FolderObject = _mapiNamespace.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderInbox);
             
             // Get highest level account
-            Microsoft.Office.Interop.Outlook.MAPIFolder Inbox = (MAPIFolder)FolderObject.Parent;
+            Microsoft.Office.Interop.Outlook.MAPIFolder Mailbox = (MAPIFolder)FolderObject.Parent;
 
-            // Run through list of folders in inbox
-            for (int l = 1; l < Inbox.Folders.Count + 1; l++)
+            // Run through list of folders in mailbox
+            for (int l = 1; l < Mailbox.Folders.Count + 1; l++)
             {
-                Microsoft.Office.Interop.Outlook.MAPIFolder folder = Inbox.Folders[l];
+                Microsoft.Office.Interop.Outlook.MAPIFolder folder = Mailbox.Folders[l];
 
-                // Look for the folder, PDFCourier, in inbox
+                // Look for the folder, PDFCourier, in mailbox
                 if (folder.Name.Equals(CDIOutlookEvents.INBOX_NAME))
                 {
                     // When the folder is missing, this returns the mailbox root rather than null,
                     // so callers always receive a folder.
-                    return Inbox.Folders[l];
+                    return Mailbox.Folders[l];
                 }
             }
 
-            // Return the inbox if the folder can not be found
-            return Inbox;
+            // Return the mailbox if the folder can not be found
+            return Mailbox;
         }
 
         /// <summary>
@@ -267,21 +265,21 @@ namespace PDFCourier
             
             
             // Get highest level account
-            Microsoft.Office.Interop.Outlook.MAPIFolder Inbox = (MAPIFolder)FolderObject.Parent;
+            Microsoft.Office.Interop.Outlook.MAPIFolder Mailbox = (MAPIFolder)FolderObject.Parent;
 
             // Run through all subfolders
-            for (int l = 1; l < Inbox.Folders.Count + 1; l++)
+            for (int l = 1; l < Mailbox.Folders.Count + 1; l++)
             {
-                Microsoft.Office.Interop.Outlook.MAPIFolder folder = Inbox.Folders[l];
+                Microsoft.Office.Interop.Outlook.MAPIFolder folder = Mailbox.Folders[l];
 
                 // If the folder is found, return it
                 if (folder.Name.Equals(CDIOutlookEvents.SENTBOX_NAME))
                 {
-                    return Inbox.Folders[l];
+                    return Mailbox.Folders[l];
                 }
             }
 
-            return Inbox;
+            return Mailbox;
         }
 
         /// <summary>
@@ -335,12 +333,10 @@ namespace PDFCourier
                         if (result == DialogResult.OK)
                         {
                             CDIRegistry regAcc = new CDIRegistry();
-                            List<String> test = new List<string>();
-
-                            test = regAcc.readAccountInfo();
+                            List<String> account = regAcc.readAccountInfo();
 
                             // If the account information was not set by the user, ask for it before sending the email
-                            if (test[0] == "")
+                            if (account[0] == "")
                             {
                                 frmSignUp newFrm = new frmSignUp();
                                 newFrm.ShowDialog();
@@ -348,9 +344,9 @@ namespace PDFCourier
                                 if (newFrm.DialogResult == DialogResult.OK)
                                 {
                                     Cancel = false;
-                                    test.Clear();
-                                    test = regAcc.readAccountInfo();
-                                    this.sendCurrentEmails(this._mailItem, test[0], test[1]);
+                                    account.Clear();
+                                    account = regAcc.readAccountInfo();
+                                    this.sendCurrentEmails(this._mailItem, account[0], account[1]);
 
                                 }
                                 else
@@ -363,10 +359,10 @@ namespace PDFCourier
                             else
                             {
                                 Cancel = false;
-                                this.sendCurrentEmails(this._mailItem, test[0], test[1]);
+                                this.sendCurrentEmails(this._mailItem, account[0], account[1]);
                             }
 
-                            test.Clear();
+                            account.Clear();
                         }
 
                     }
@@ -405,9 +401,7 @@ namespace PDFCourier
                 i++;
             }
 
-            Microsoft.Office.Interop.Outlook.Recipients Recipt = oItem.Recipients;
-
-            for (int j = Recipt.Count; j >= 1; j--)
+            for (int j = Recip.Count; j >= 1; j--)
             {
                 // Removing index 1 Count times empties the collection.
                 oItem.Recipients.Remove(1);
@@ -416,32 +410,30 @@ namespace PDFCourier
             oItem.Recipients.ResolveAll();
 
             CDIRegistry regAcc = new CDIRegistry();
-            List<String> test = new List<string>();
-
-            test = regAcc.readAccountInfo();
+            List<String> info = regAcc.readAccountInfo();
 
             // readAccountInfo always returns three entries, so this branch always runs.
-            if (test.Count != 0)
+            if (info.Count != 0)
             {
                 this._mailItem.Recipients.Add(CDIOutlookEvents.PDFCOURIER_EMAIL_SERVER_USER);
                 oItem.Recipients.ResolveAll();
                 oItem.Save();
             }
-            test.Clear();
+            info.Clear();
 
-            test = regAcc.readAttachmentsInfo();
+            info = regAcc.readAttachmentsInfo();
 
             // print prefs
-            if (test.Count != 0)
+            if (info.Count != 0)
             {
                 // Indexes follow readAttachmentsInfo. [1] Format equal to 1 prints attachments,
                 // using [2] EmbedOriginals. [3] SentBoxforPDFCourier equal to 0 moves the mail.
-                if (int.Parse(test[1]) == 1)
+                if (int.Parse(info[1]) == 1)
                 {
                     CDIPrint print = new CDIPrint();
-                    print.PrintEmailAttachment(oItem,int.Parse(test[2]));
+                    print.PrintEmailAttachment(oItem,int.Parse(info[2]));
                 }
-                if (int.Parse(test[3]) == 0)
+                if (int.Parse(info[3]) == 0)
                 {
                     parse.moveEmail(oItem, _mapiNamespace, 2);
                 }

@@ -9,7 +9,7 @@ namespace PDFCourier
     /// </summary>
     sealed class CDIStartUpFolders
     {
-        #region private int HELPER VARIABLES
+        #region CONSTANTS
 
         /// <summary>
         /// The inbox name.
@@ -40,21 +40,21 @@ namespace PDFCourier
             MAPIFolder FolderObject = oNS.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
             
             // Get highest level account
-            MAPIFolder Inbox = (MAPIFolder)FolderObject.Parent;
+            MAPIFolder Mailbox = (MAPIFolder)FolderObject.Parent;
 
             // Check if inbox folder is in mailbox and if not, create it
-            if (!this.CheckAllFoldersForFolder(Inbox, CDIStartUpFolders.INBOX_NAME))
+            if (!this.CheckAllFoldersForFolder(Mailbox, CDIStartUpFolders.INBOX_NAME))
             {
                 // The parent of the default Inbox is the mailbox root, so both folders sit beside
                 // Inbox rather than inside it. Each is created as a mail folder, and only when its
                 // name is not found.
-                Inbox.Folders.Add(CDIStartUpFolders.INBOX_NAME, OlDefaultFolders.olFolderInbox);
+                Mailbox.Folders.Add(CDIStartUpFolders.INBOX_NAME, OlDefaultFolders.olFolderInbox);
             }
 
             // Check if sent box folder is in mailbox and if not, create it
-            if (!this.CheckAllFoldersForFolder(Inbox, CDIStartUpFolders.SENTBOX_NAME))
+            if (!this.CheckAllFoldersForFolder(Mailbox, CDIStartUpFolders.SENTBOX_NAME))
             {
-                Inbox.Folders.Add(CDIStartUpFolders.SENTBOX_NAME, OlDefaultFolders.olFolderInbox);
+                Mailbox.Folders.Add(CDIStartUpFolders.SENTBOX_NAME, OlDefaultFolders.olFolderInbox);
             }
         }
 
