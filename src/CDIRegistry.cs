@@ -19,7 +19,7 @@ namespace PDFCourier
         
        
         /// <summary>
-        /// The read all
+        /// The read account info.
         /// </summary>
         public List<String> readAccountInfo()
         {
@@ -28,27 +28,27 @@ namespace PDFCourier
             List<String> temp = new List<string>();
             // CreateSubKey opens the key and creates it if absent. On a first run this yields
             // three empty strings instead of failing.
-            using (RegistryKey testAppKey = Registry.CurrentUser.CreateSubKey(REG_ACCOUNT))
+            using (RegistryKey regKey = Registry.CurrentUser.CreateSubKey(REG_ACCOUNT))
             {
-                if (testAppKey.GetValue("Email") != null)
+                if (regKey.GetValue("Email") != null)
                 {
-                    temp.Add((String)testAppKey.GetValue("Email"));
+                    temp.Add((String)regKey.GetValue("Email"));
                 }
                  else
                  {
                      temp.Add("");
                  }
-                if (testAppKey.GetValue("AccountNumber") != null)
+                if (regKey.GetValue("AccountNumber") != null)
                 {
-                    temp.Add((String)testAppKey.GetValue("AccountNumber"));
+                    temp.Add((String)regKey.GetValue("AccountNumber"));
                 }
                 else
                 {
                     temp.Add("");
                 }
-                if (testAppKey.GetValue("Password") is byte[])
+                if (regKey.GetValue("Password") is byte[])
                 {
-                    temp.Add(Encoding.UTF8.GetString(ProtectedData.Unprotect((byte[])testAppKey.GetValue("Password"), null, DataProtectionScope.CurrentUser)));
+                    temp.Add(Encoding.UTF8.GetString(ProtectedData.Unprotect((byte[])regKey.GetValue("Password"), null, DataProtectionScope.CurrentUser)));
                 }
                  else
                  {
@@ -63,15 +63,15 @@ namespace PDFCourier
         public List<String> readAttachmentsInfo()
         {
             List<String> temp = new List<string>();
-            using (RegistryKey testAppKey = Registry.CurrentUser.CreateSubKey(REG_ATTACH))
+            using (RegistryKey regKey = Registry.CurrentUser.CreateSubKey(REG_ATTACH))
             {
                 // All four values must already exist under the key. A missing one makes GetValue
                 // return null and ToString throw. The order is Tracking, Format, EmbedOriginals,
                 // SentBoxforPDFCourier.
-                temp.Add((testAppKey.GetValue("Tracking").ToString()));
-                temp.Add((testAppKey.GetValue("Format").ToString()));
-                temp.Add((testAppKey.GetValue("EmbedOriginals").ToString()));
-                temp.Add((testAppKey.GetValue("SentBoxforPDFCourier").ToString()));
+                temp.Add(regKey.GetValue("Tracking").ToString());
+                temp.Add(regKey.GetValue("Format").ToString());
+                temp.Add(regKey.GetValue("EmbedOriginals").ToString());
+                temp.Add(regKey.GetValue("SentBoxforPDFCourier").ToString());
             }
 
             return temp;
@@ -80,7 +80,7 @@ namespace PDFCourier
 
 
         /// <summary>
-        /// The write all.
+        /// The write account info.
         /// </summary>
         /// <param name="info">
         /// The email, account number and password.
