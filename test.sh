@@ -7,8 +7,9 @@ pkgs="mono-complete xvfb xauth cups printer-driver-cups-pdf python3-aiosmtpd"
 dpkg -s $pkgs >/dev/null 2>&1 || { apt-get update -qq; DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $pkgs >/dev/null; }
 
 # The printer: CUPS with cups-pdf as the default printer. PDFs land in ~/PDF of the user who prints.
-pgrep -x cupsd >/dev/null || cupsd
-for i in $(seq 50); do lpstat -r 2>/dev/null | grep -q "is running" && break; sleep 0.2; done
+lpstat -r 2>/dev/null | grep -q "is running" ||
+  { pkill -x cupsd || true; while pgrep -x cupsd >/dev/null; do sleep 0.2; done; cupsd; }
+for i in $(seq 300); do lpstat -r 2>/dev/null | grep -q "is running" && break; sleep 0.2; done
 lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -v cups-pdf:/ -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd -E
 lpadmin -d PDF
 
